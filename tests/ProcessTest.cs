@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 
 using Xunit;
@@ -27,6 +28,17 @@ namespace QmakeInstall.Tests
 			string fileName = Path.Combine(dirName, name);
 			File.Copy("/bin/sleep", fileName);
 			return (Started(new ProcessStartInfo(fileName, "60") { UseShellExecute = false }));
+		}
+
+		// The server stand-in built beside the tests, once its window is open.
+		protected Process StartServer()
+		{
+			string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QmakeHttpd.exe");
+			Process server = Started(new ProcessStartInfo(fileName)
+					{ UseShellExecute = false, RedirectStandardOutput = true });
+			for (int i = 0; i < 50 && QmakeHttpdServer.FindWindow("QmakeHttpdGui", "QmakeHttpdGui") == IntPtr.Zero; i++)
+				Thread.Sleep(100);
+			return (server);
 		}
 
 		private Process Started(ProcessStartInfo info)

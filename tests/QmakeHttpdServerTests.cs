@@ -43,5 +43,43 @@ namespace QmakeInstall.Tests
 			Assert.False(QmakeHttpdServer.ResetAutostart());
 			Assert.NotNull(QmakeHttpdServer.ErrorMsg);
 		}
+
+		[Fact]
+		public void StartSignalsARunningServer()
+		{
+			Process server = StartServer();
+
+			Assert.True(QmakeHttpdServer.Start());
+			Assert.Equal("START", server.StandardOutput.ReadLine());
+		}
+
+		[Fact]
+		public void StopSignalsOnlyARunningServer()
+		{
+			Assert.False(QmakeHttpdServer.Stop());
+
+			Process server = StartServer();
+			Assert.True(QmakeHttpdServer.Stop());
+			Assert.Equal("STOP", server.StandardOutput.ReadLine());
+		}
+
+		[Fact]
+		public void ExitShutsTheServerDown()
+		{
+			Process server = StartServer();
+
+			Assert.True(QmakeHttpdServer.Exit());
+			Assert.Equal("SHUTDOWN", server.StandardOutput.ReadLine());
+			Assert.True(server.WaitForExit(5000));
+		}
+
+		[Fact]
+		public void ShowQuizResultsSignalsTheServer()
+		{
+			Process server = StartServer();
+
+			Assert.True(QmakeHttpdServer.ShowQuizResults());
+			Assert.Equal("SHOW_QUIZ_RESULTS", server.StandardOutput.ReadLine());
+		}
 	}
 }

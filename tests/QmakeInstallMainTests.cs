@@ -54,5 +54,30 @@ namespace QmakeInstall.Tests
 			Assert.Equal(new[] { "Errore" }, BeforeInstall("ITA"));
 			Assert.Equal(new[] { "Error" }, BeforeInstall("deu"));
 		}
+
+		[Fact]
+		public void ServerRunningIsClosedOnlyWhenTheUserSaysYes()
+		{
+			Process server = StartServer();
+
+			Assert.Equal(new[] { "Question" }, BeforeInstall("eng", () => DialogResult.No));
+			Assert.Equal("ABORT", _Result);
+			Assert.False(server.HasExited);
+
+			Assert.Equal(new[] { "Domanda" }, BeforeInstall("ita", () => DialogResult.Yes));
+			Assert.Equal("OK", _Result);
+			Assert.Equal("SHUTDOWN", server.StandardOutput.ReadLine());
+			Assert.True(server.WaitForExit(5000));
+		}
+
+		[Fact]
+		public void ServerWithNoWindowIsKilled()
+		{
+			Process server = StartNamed("QmakeHttpd");
+
+			Assert.Single(BeforeInstall("eng", () => DialogResult.Yes));
+			Assert.Equal("OK", _Result);
+			Assert.True(server.WaitForExit(5000));
+		}
 	}
 }
