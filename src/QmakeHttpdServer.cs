@@ -218,13 +218,14 @@ namespace QmakeInstall
 				{
 					// Autostart reads the machine-wide Run key, so any value under the name means
 					// autostart is on.
-					RegistryKey regKey =
-							Registry.LocalMachine.OpenSubKey(QMAKEHTTPD_REGISTRY_PATH);
-
-					if (regKey != null)
+					using (RegistryKey regKey =
+							Registry.LocalMachine.OpenSubKey(QMAKEHTTPD_REGISTRY_PATH))
 					{
-						if (regKey.GetValue(QMAKEHTTPD_APPLICATION_NAME) != null)
-							return (true);
+						if (regKey != null)
+						{
+							if (regKey.GetValue(QMAKEHTTPD_APPLICATION_NAME) != null)
+								return (true);
+						}
 					}
 				}
 				catch (Exception e)
@@ -244,14 +245,15 @@ namespace QmakeInstall
 		{
 			try
 			{
-				RegistryKey regKey =
-						Registry.LocalMachine.OpenSubKey(QMAKEHTTPD_REGISTRY_PATH, true);
-
-				if (regKey != null)
+				using (RegistryKey regKey =
+						Registry.LocalMachine.OpenSubKey(QMAKEHTTPD_REGISTRY_PATH, true))
 				{
-					string serverExe = GetServerExeFileName();
-					regKey.SetValue(QMAKEHTTPD_APPLICATION_NAME, serverExe);
-					return (true);
+					if (regKey != null)
+					{
+						string serverExe = GetServerExeFileName();
+						regKey.SetValue(QMAKEHTTPD_APPLICATION_NAME, serverExe);
+						return (true);
+					}
 				}
 			}
 			catch (Exception e)
@@ -266,15 +268,16 @@ namespace QmakeInstall
 		{
 			try
 			{
-				RegistryKey regKey =
-						Registry.LocalMachine.OpenSubKey(QMAKEHTTPD_REGISTRY_PATH, true);
-
-				if (regKey != null)
+				using (RegistryKey regKey =
+						Registry.LocalMachine.OpenSubKey(QMAKEHTTPD_REGISTRY_PATH, true))
 				{
-					// DeleteValue throws when the value is absent, so resetting twice returns
-					// false the second time.
-					regKey.DeleteValue(QMAKEHTTPD_APPLICATION_NAME);
-					return (true);
+					if (regKey != null)
+					{
+						// DeleteValue throws when the value is absent, so resetting twice returns
+						// false the second time.
+						regKey.DeleteValue(QMAKEHTTPD_APPLICATION_NAME);
+						return (true);
+					}
 				}
 			}
 			catch (Exception e)
